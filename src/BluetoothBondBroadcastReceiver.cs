@@ -1,0 +1,31 @@
+using Android.Bluetooth;
+using Android.Content;
+using System.Threading.Tasks;
+
+namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
+{
+    /// <summary>
+    /// Completes the given task with true once a bond-state broadcast reports Bonded; other states
+    /// leave it pending, so the caller needs its own timeout or cancellation.
+    /// </summary>
+    internal class BluetoothBondBroadcastReceiver : BroadcastReceiver
+    {
+        private readonly TaskCompletionSource<bool> _taskCompletionSource;
+
+        public BluetoothBondBroadcastReceiver(TaskCompletionSource<bool> taskCompletionSource)
+        {
+            _taskCompletionSource = taskCompletionSource;
+        }
+
+        public override void OnReceive(Context context, Intent intent)
+        {
+            // A missing extra reads as -1, which never equals Bonded.
+            var state = intent.GetIntExtra(BluetoothDevice.ExtraBondState, -1);
+            if ((int)Bond.Bonded == state)
+            {
+                // TrySetResult, because repeated Bonded broadcasts would make SetResult throw.
+                _taskCompletionSource.TrySetResult(true);
+            }
+        }
+    }
+}
