@@ -13,6 +13,7 @@ using RENBEVIA.Foundation.Logger;
 using RENBEVIA.Foundation.Shared.Abstractions.Models;
 using RENBEVIA.Foundation.TaskExtension;
 using RENBEVIA.Plugin.BLE.Abstractions.Contracts;
+using IDevice = RENBEVIA.Foundation.Bluetooth.Device.IDevice;
 
 #pragma warning disable CS1573 // Parameter has no matching param tag in the XML comment (but other parameters do)
 #pragma warning disable CS1587 // XML comment is not placed on a valid language element

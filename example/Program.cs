@@ -1,0 +1,28 @@
+// The host app's part: puts simulated hearing aids in range of the Android stand-in, starts the
+// library with Bluetooth.Init and uses the services that it registers.
+using System;
+using System.Linq;
+using System.Text;
+using Android.Bluetooth;
+using RENBEVIA.Foundation.Bluetooth.Abstractions;
+using RENBEVIA.Foundation.Bluetooth.Droid;
+using RENBEVIA.Foundation.Locator.Basic;
+
+var radio = BluetoothAdapter.DefaultAdapter;
+radio.DevicesInRange.Add(HearingAid("7a:10:00:00:00:01", "Left aid", 0, "QB-1001"));
+radio.DevicesInRange.Add(HearingAid("7a:10:00:00:00:02", "Right aid", 1, "QB-1002"));
+
+var locator = new BasicLocator();
+Bluetooth.Init(locator, locator);
+var adapter = locator.Resolve<IAdapter>();
+Console.WriteLine($"Bluetooth on: {adapter.IsOn}");
+
+// A hearing aid that advertises ASHA service data and the maker's data: brand Quabetix, platform
+// D12, the side (0 left, 1 right), HiType RIC, streaming, and the serial number.
+static BluetoothDevice HearingAid(string address, string name, byte side, string serialNumber)
+{
+	var device = new BluetoothDevice(address, name);
+	var makerData = new byte[] { 0x51, 0x0F, 12, side, 2, 1 }.Concat(Encoding.ASCII.GetBytes(serialNumber)).ToArray();
+	device.Advertisements.Add(new byte[] { 3, 0x16, 0xF0, 0xFD, (byte)(makerData.Length + 1), 0xFF }.Concat(makerData).ToArray());
+	return device;
+}

@@ -1,0 +1,9 @@
+namespace RENBEVIA.Foundation.Bluetooth.GapAccess
+{
+	/// <summary>
+	///     The MTU negotiation of a platform.
+	/// </summary>
+	public interface IMtuService
+	{
+	}
+}
