@@ -3,19 +3,28 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Android.Bluetooth;
 using RENBEVIA.Foundation.Bluetooth.Abstractions;
+using RENBEVIA.Foundation.Bluetooth.Adapter;
+using RENBEVIA.Foundation.Bluetooth.Device;
 using RENBEVIA.Foundation.Bluetooth.Droid;
 using RENBEVIA.Foundation.Locator.Basic;
 
 var radio = BluetoothAdapter.DefaultAdapter;
 radio.DevicesInRange.Add(HearingAid("7a:10:00:00:00:01", "Left aid", 0, "QB-1001"));
 radio.DevicesInRange.Add(HearingAid("7a:10:00:00:00:02", "Right aid", 1, "QB-1002"));
+radio.Disable();
 
 var locator = new BasicLocator();
 Bluetooth.Init(locator, locator);
 var adapter = locator.Resolve<IAdapter>();
 Console.WriteLine($"Bluetooth on: {adapter.IsOn}");
+locator.Resolve<IAdapterService>().EnableBluetooth();
+Console.WriteLine($"Bluetooth on: {adapter.IsOn}");
+
+var device = locator.Resolve<IDeviceFactory>().Create(new RENBEVIA.Plugin.BLE.Device(radio.DevicesInRange[0]));
+Console.WriteLine($"Bonded {device}: {await locator.Resolve<IBondingService>().BondAsync(device, CancellationToken.None)}");
 
 // A hearing aid that advertises ASHA service data and the maker's data: brand Quabetix, platform
 // D12, the side (0 left, 1 right), HiType RIC, streaming, and the serial number.
