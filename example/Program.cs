@@ -8,6 +8,7 @@ using Android.Bluetooth;
 using RENBEVIA.Foundation.Bluetooth.Abstractions;
 using RENBEVIA.Foundation.Bluetooth.Adapter;
 using RENBEVIA.Foundation.Bluetooth.Device;
+using RENBEVIA.Foundation.Bluetooth.Discovery;
 using RENBEVIA.Foundation.Bluetooth.Droid;
 using RENBEVIA.Foundation.Locator.Basic;
 
@@ -23,8 +24,14 @@ Console.WriteLine($"Bluetooth on: {adapter.IsOn}");
 locator.Resolve<IAdapterService>().EnableBluetooth();
 Console.WriteLine($"Bluetooth on: {adapter.IsOn}");
 
-var device = locator.Resolve<IDeviceFactory>().Create(new RENBEVIA.Plugin.BLE.Device(radio.DevicesInRange[0]));
+var discovery = locator.Resolve<IDiscoveryService>();
+var hearingAids = await discovery.FindHearingAidsAsync(new CancellationTokenSource(2000).Token);
+foreach (var hearingAid in hearingAids.OrderBy(h => h.Side))
+	Console.WriteLine($"Found {hearingAid}: {hearingAid.Platform} {hearingAid.Brand} {hearingAid.SerialNumber} {hearingAid.Side} {hearingAid.HiType}");
+
+var device = hearingAids.First();
 Console.WriteLine($"Bonded {device}: {await locator.Resolve<IBondingService>().BondAsync(device, CancellationToken.None)}");
+Console.WriteLine($"Paired devices: {discovery.GetNumberOfSystemPairedDevices()}");
 
 // A hearing aid that advertises ASHA service data and the maker's data: brand Quabetix, platform
 // D12, the side (0 left, 1 right), HiType RIC, streaming, and the serial number.

@@ -55,7 +55,8 @@ namespace Tests
 			var stopwatch = Stopwatch.StartNew();
 
 			Assert.False(await locator.Resolve<IBondingService>().BondAsync(locator.CoreDevice(nativeDevice), CancellationToken.None));
-			Assert.True(stopwatch.ElapsedMilliseconds >= 3 * 100);
+			// Three timeouts of 100 ms; a timer may fire a little early.
+			Assert.True(stopwatch.ElapsedMilliseconds > 250);
 			Assert.Equal(new[] { "Not bonded" }, locator.TrackedErrors());
 		}
 

@@ -34,7 +34,7 @@ namespace RENBEVIA.Foundation.Logger
 
 		private static void Write(string level, string message, string tag, LogChannels channel)
 		{
-			Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} {level} {channel} [{tag}] {message}");
+			Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} {level} {channel} {tag} {message}");
 		}
 	}
 }
