@@ -50,9 +50,9 @@ namespace RENBEVIA.Plugin.BLE
 				{
 					foreach (var nativeDevice in BluetoothAdapter.DefaultAdapter.DevicesInRange.ToList())
 					{
+						var device = GetDevice(nativeDevice);
 						foreach (var packet in nativeDevice.Advertisements)
 						{
-							var device = GetDevice(nativeDevice);
 							device.Advertise(packet);
 							DeviceAdvertised?.Invoke(this, new DeviceEventArgs { Device = device });
 						}

@@ -85,8 +85,9 @@ namespace RENBEVIA.Foundation.Bluetooth.Discovery
 
 			await FindHearingAidsNativeAsync(cancellationToken, guids);
 
-			Log.Message($"Found {AvailableDevices.Count()} hearing aids.", Header);
-			return AvailableDevices.ToList();
+			var hearingAids = AvailableDevices.ToList();
+			Log.Message($"Found {hearingAids.Count} hearing aids.", Header);
+			return hearingAids;
 		}
 
 		/// <inheritdoc />
