@@ -37,7 +37,6 @@ namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
 		private readonly IBluetoothLE _bluetoothLe;
 		private readonly ITaskHelper _taskHelper;
 		private readonly ITrackHelper _trackHelper;
-		private BluetoothBondBroadcastReceiver _bondStateChangedBroadcastReceiver;
 
 		/// <summary>
 		/// Upper bound on bonding tries; with the default timeout a call can run about 3 × 7500 ms
@@ -93,13 +92,19 @@ namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
 					try
 					{
 						var tcsTimeout = new TaskCompletionSource<bool>();
+						_taskHelper.DisposeRegistrations(registrations);
 						// Each attempt gets a fresh timeout source, so a timed-out attempt does
 						// not complete the next one.
 						registrations = _taskHelper.RegisterCancellation(tcsTimeout, cancellationToken, BondingTimeout, nameof(BondAsync));
+						using var attemptCancellation = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
 						// If the timeout finished first - try again
-						if (!await _taskHelper.WhenAny(BondNative(device, cancellationToken), tcsTimeout))
+						if (!await _taskHelper.WhenAny(BondNative(device, attemptCancellation.Token), tcsTimeout))
+						{
+							// The timed-out attempt's native bond ends, so its receiver is unregistered.
+							attemptCancellation.Cancel();
 							continue;
+						}
 					}
 					catch (Exception ex)
 					{
@@ -199,6 +204,7 @@ namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
 
 		private async Task<bool> BondNative(IDevice device, CancellationToken cancellationToken)
 		{
+			BluetoothBondBroadcastReceiver bondStateChangedBroadcastReceiver = null;
 			try
 			{
 				var nativeDevice = (BluetoothDevice) device.PluginDevice.NativeDevice;
@@ -207,10 +213,9 @@ namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
 					return true;
 
 				var tsBondingCompletionSource = new TaskCompletionSource<bool>();
-				// The receiver is kept in a field so the finally block can unregister it;
-				// concurrent bonds on different devices would overwrite it.
-				_bondStateChangedBroadcastReceiver = new BluetoothBondBroadcastReceiver(tsBondingCompletionSource);
-				Android.App.Application.Context.RegisterReceiver(_bondStateChangedBroadcastReceiver, new Android.Content.IntentFilter(BluetoothDevice.ActionBondStateChanged));
+				// Each call has its own receiver, which its finally block unregisters.
+				bondStateChangedBroadcastReceiver = new BluetoothBondBroadcastReceiver(tsBondingCompletionSource, nativeDevice);
+				Android.App.Application.Context.RegisterReceiver(bondStateChangedBroadcastReceiver, new Android.Content.IntentFilter(BluetoothDevice.ActionBondStateChanged));
 
 				var result = await CreateBondNative(nativeDevice, cancellationToken, tsBondingCompletionSource);
 				// The native bond state is rechecked because the broadcast result alone is not
@@ -228,7 +233,7 @@ namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
 				{
 					// Unregistering is wrapped because it throws when the receiver was never
 					// registered, e.g. after an early failure.
-					Android.App.Application.Context.UnregisterReceiver(_bondStateChangedBroadcastReceiver);
+					Android.App.Application.Context.UnregisterReceiver(bondStateChangedBroadcastReceiver);
 				}
 				catch
 				{

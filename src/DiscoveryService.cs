@@ -396,15 +396,15 @@ namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
                     return;
                 }
 
+                // Added before connecting so that CanBeIgnored drops repeat advertisements
+                // while the read-out is in progress.
+                DevicesToReadOut.Add(discoveredDevice.Device);
+
                 // The read-out runs off the event thread so the lock is not held during connect
                 // and GATT reads; it is cancelled with FindHearingAidsToken, not with the scan
                 // token.
                 Task.Run(async () =>
                 {
-                    // Added before connecting so that CanBeIgnored drops repeat advertisements
-                    // while the read-out is in progress.
-                    DevicesToReadOut.Add(discoveredDevice.Device);
-
                     var device = _deviceFactory.Create(discoveredDevice.Device);
                     device.Platform = _advertisingDataParser.GetPlatform(discoveredDevice.AdvertisementRecords);
                     device.Brand = _advertisingDataParser.GetBrand(discoveredDevice.AdvertisementRecords);
@@ -454,7 +454,9 @@ namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
                                 discoveredDevice.Device.ToString());
                             // Blacklisted so it is not connected again in this scan, then
                             // disconnected.
+                            await _deviceDiscoverySemaphoreSlim.WaitAsync();
                             BlackList.Add(discoveredDevice.Device);
+                            _deviceDiscoverySemaphoreSlim.Release();
                             DevicesToReadOut.Remove(discoveredDevice.Device);
                             await device.DisconnectAsync(default);
                             return;

@@ -58,6 +58,8 @@ namespace Tests
 			// Three timeouts of 100 ms; a timer may fire a little early.
 			Assert.True(stopwatch.ElapsedMilliseconds > 250);
 			Assert.Equal(new[] { "Not bonded" }, locator.TrackedErrors());
+			// Each timed-out try has unregistered its bond-state receiver.
+			Assert.Equal(0, Android.App.Application.Context.RegisteredReceivers);
 		}
 
 		[Fact]

@@ -71,6 +71,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public async Task ADeviceAdvertisingManyPacketsAtOnceIsReadOutOnce()
+		{
+			var locator = World.Init();
+			locator.RegisterSingleton<IDeviceFactory, CountingDeviceFactory>();
+			CountingDeviceFactory.Created = 0;
+			Advertising("7a:00:00:00:00:01", Enumerable.Repeat(Packet(Asha, Maker()), 50).ToArray());
+
+			var found = await locator.Resolve<IDiscoveryService>().FindHearingAidsAsync(new CancellationTokenSource(500).Token);
+
+			Assert.Single(found);
+			Assert.Equal(1, CountingDeviceFactory.Created);
+		}
+
+		[Fact]
 		public async Task AScanLeavesOutWhatTheFiltersReject()
 		{
 			var locator = World.Init();
@@ -157,6 +171,24 @@ namespace Tests
 			Assert.False(parser.DoesNotSupportStreaming(others));
 			Assert.Equal(MfiUuidAvailability.IsNotAvailable, parser.GetMfiUuidAvailability(others));
 			Assert.Equal(ManufacturerInformation.NotAvailable, parser.GetManufacturerInformation(AdvertisementRecord.Parse(Packet(Asha))));
+		}
+	}
+
+	internal class CountingDeviceFactory : IDeviceFactory
+	{
+		public static int Created;
+
+		private readonly DeviceFactory _deviceFactory;
+
+		public CountingDeviceFactory(RENBEVIA.Plugin.BLE.Abstractions.Contracts.IBluetoothLE bluetoothLe)
+		{
+			_deviceFactory = new DeviceFactory(bluetoothLe);
+		}
+
+		public IDevice Create(RENBEVIA.Plugin.BLE.Abstractions.Contracts.IDevice pluginDevice)
+		{
+			Interlocked.Increment(ref Created);
+			return _deviceFactory.Create(pluginDevice);
 		}
 	}
 }

@@ -18,6 +18,18 @@ namespace Android.Content
 			return name == "bluetooth" ? _bluetoothManager : null;
 		}
 
+		/// <summary>
+		///     How many receivers are registered now.
+		/// </summary>
+		public int RegisteredReceivers
+		{
+			get
+			{
+				lock (_receivers)
+					return _receivers.Count;
+			}
+		}
+
 		public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
 		{
 			lock (_receivers)
