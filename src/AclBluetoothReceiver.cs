@@ -37,7 +37,7 @@ namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
                 Log.Message($"{action} invoked for {device.Name}", device.Address, LogChannels.Bluetooth);
 
                 // Only ACL connects are forwarded; every other action is just logged.
-                if (action.Equals("android.bluetooth.device.action.ACL_CONNECTED", StringComparison.InvariantCultureIgnoreCase))
+                if (action.Equals(BluetoothDevice.ActionAclConnected, StringComparison.InvariantCultureIgnoreCase))
                 {
                     // The MAC address is turned into a Guid so platform devices share the
                     // identifier type used elsewhere.
