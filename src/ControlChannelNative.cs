@@ -51,12 +51,10 @@ namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
 
                 // The small request is the last step, so its result is returned even if it is also
                 // rejected.
-                var smallResult = await RequestPriorityAsync(side, hearingSystem, SmallConnectionIntervalRequest, cancellationToken);
-                return smallResult;
+                return await RequestPriorityAsync(side, hearingSystem, SmallConnectionIntervalRequest, cancellationToken);
             }
 
-            var result = await RequestPriorityAsync(side, hearingSystem, ControlCommands.ConnectionPriorityUpdateHighRequest, cancellationToken);
-            return result;
+            return await RequestPriorityAsync(side, hearingSystem, ControlCommands.ConnectionPriorityUpdateHighRequest, cancellationToken);
         }
     }
 }
