@@ -146,7 +146,7 @@ namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
                 var pairedDevices = GetPairedDevicesNative(null);
 
                 var devices = new List<IDevice>();
-                foreach (var pairedDevice in pairedDevices.ToList())
+                foreach (var pairedDevice in pairedDevices)
                 {
                     // With no stored GUIDs every bonded device is kept; otherwise only devices
                     // whose Id is stored are kept.
@@ -220,7 +220,7 @@ namespace RENBEVIA.Foundation.Bluetooth.Droid.Services
         {
             // Reads the paired list on every advertisement; the bonding service UUID passed here
             // is ignored by GetPairedDevicesNative, which always returns all paired devices.
-            List<IDevice> devices = GetPairedDevicesNative(new[] { Guid.Parse("0a23ae62-c4c2-43d1-87b1-e8c83839a063") }).ToList();
+            List<IDevice> devices = GetPairedDevicesNative(new[] { Guid.Parse("0a23ae62-c4c2-43d1-87b1-e8c83839a063") });
             return devices.Any() && devices.Any(pairedDevice => id.Equals(pairedDevice.Id));
         }
 
